@@ -1,7 +1,7 @@
 using System.Linq;
 
 using PELDERIX.DtmContext;
-using Logging;
+using PELDERIX.Logging;
 
 using LoggingLegacy = PELDERIX.CommonUtil.Logger;
 

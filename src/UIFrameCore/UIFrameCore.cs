@@ -7,9 +7,8 @@
  * from either provider are re-raised through one public event.
  */
 using System;
-using FA.ServiceClients;
-using FA.Exceptions;
-using FA.CommonUtil.Utility;
+using PELDERIX.ServiceClients;
+using PELDERIX.CommonUtil.Utility;
 
 
 namespace PELDERIX.UIFrameCore
@@ -237,6 +236,7 @@ namespace PELDERIX.UIFrameCore
             // After this, ServiceClientProvider throws until Initialize runs again.
             this.IsInitialized = false;
             remoteServiceClientProvider = null;
+            localServiceClientProvider = null;
         }
 
         public PELDERIX.DtmContext.IDtmContext GetDtmContext(string uniqueDeviceTag)

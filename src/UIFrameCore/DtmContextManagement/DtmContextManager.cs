@@ -5,7 +5,7 @@ using PELDERIX.CommonUtil.Utility;
 using PELDERIX.DtmContext;
 using PELDERIX.Fdt1DtmContextManagement;
 using PELDERIX.Fdt2DtmContextManagement;
-using Logging;
+using PELDERIX.Logging;
 using PELDERIX.ServiceClients;
 using PELDERIX.UIFrameCore.SequenceManagement;
 
@@ -74,7 +74,6 @@ namespace PELDERIX.UIFrameCore.DtmContextManagement
                     }
                 }
                 mDtmContextDictionary.Clear();
-                mDtmContextDictionary = null;
             }
             try
             {
