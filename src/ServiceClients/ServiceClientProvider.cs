@@ -24,8 +24,8 @@ namespace PELDERIX.ServiceClients
         private TcpClient mClient;
         private StreamReader mReader;
         private StreamWriter mWriter;
-        private bool mIsClosed;
-        private bool mIsUninitialized;
+        private volatile bool mIsClosed;
+        private volatile bool mIsUninitialized;
         private DtmLifeCycle mDtmLifeCycle;
         private FrameLogger mFrameLogger;
 
