@@ -78,7 +78,9 @@ namespace PELDERIX.UIFrameCore.DtmContextManagement
             try
             {
                 UIFrameCore.Instance.GetServiceClientProvider("FDT2").DtmLifeCycle.DtmReLoadedEvent -= new FunctionCompletedHandler(DtmLifeCycle_DtmReLoadedEvent);
+                UIFrameCore.Instance.GetServiceClientProvider("FDT2").DtmLifeCycle.DtmUnLoadedEvent -= new FunctionCompletedHandler(DtmLifeCycle_DtmUnLoadedEvent);
                 UIFrameCore.Instance.GetServiceClientProvider("FDT1").DtmLifeCycle.DtmReLoadedEvent -= new FunctionCompletedHandler(DtmLifeCycle_DtmReLoadedEvent);
+                UIFrameCore.Instance.GetServiceClientProvider("FDT1").DtmLifeCycle.DtmUnLoadedEvent -= new FunctionCompletedHandler(DtmLifeCycle_DtmUnLoadedEvent);
             }
             catch (FAServerNotFoundException)
             {
@@ -134,7 +136,7 @@ namespace PELDERIX.UIFrameCore.DtmContextManagement
                 {
                     dtmContext.DtmLifeCycle.Unload(uniqueDeviceTag);
                 }
-                catch
+                catch (FAServerNotFoundException)
                 {
                     Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("DTMWorks Server has been shutdown."), "DtmContextManagement.DtmContextManager", "UnloadDtm()");
                 }
